@@ -55,12 +55,12 @@ namespace mivenia
 						}
 						filename2 = filename2.Replace("/", "\\\\");
 						filename2 += (MiveniaDLL);
-						if(!File.Exists(filename2))
-						{
-							filename2 = Directory.GetParent(AssemblyLoc).ToString();
-							filename2 = Directory.GetParent(filename2).ToString();
-							filename2 += ("\\" + MiveniaDLL);
-						}
+					}
+					if(!File.Exists(filename2))
+					{
+						filename2 = Directory.GetParent(AssemblyLoc).ToString();
+						filename2 = Directory.GetParent(filename2).ToString();
+						filename2 += ("\\" + MiveniaDLL);
 					}
 				}
 			}

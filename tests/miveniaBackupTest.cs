@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Microsoft.Win32;
 using Xunit;
 
 namespace mivenia
@@ -35,6 +36,33 @@ namespace mivenia
 			mivenia32.Init();
 			Assert.Equal(1, mivenia32.ConnectToDB("anna", "geheim"));
 			Assert.False(mivenia32.DBExport(0));
+		}
+
+		[Fact]
+		public void GetMiveniaPathLooksBesideUpAndInRegistry()
+		{
+			string dir = Directory.GetCurrentDirectory(), up = Directory.GetParent(dir).FullName, reg = Directory.CreateDirectory("engine").FullName;
+			Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.GetFullPath("registry"));
+			RegistryKey key = Registry.LocalMachine.CreateSubKey("SOFTWARE\\mivenia");
+			key.SetValue("Programmverzeichnis", reg);
+			try
+			{
+				Assert.Equal(dir + "\\picdb.dll", mivenia32.GetMiveniaPath());
+				File.Move("picdb.dll", up + "/picdb.dll");
+				Assert.Equal(up + "\\picdb.dll", mivenia32.GetMiveniaPath());
+				File.Move(up + "/picdb.dll", reg + "/picdb.dll");
+				Assert.Equal(reg + "\\picdb.dll", mivenia32.GetMiveniaPath());
+				key.SetValue("Programmverzeichnis", dir);
+				Assert.StartsWith("Die erforderliche Programmdatei picdb.dll", Assert.Throws<Exception>(() => mivenia32.GetMiveniaPath()).Message);
+			}
+			finally
+			{
+				foreach(string f in new[] { up + "/picdb.dll", reg + "/picdb.dll" })
+				{
+					if(File.Exists(f))
+						File.Move(f, "picdb.dll");
+				}
+			}
 		}
 	}
 }
